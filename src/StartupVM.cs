@@ -107,7 +107,7 @@ namespace ControllerStartup
 				}
 				foreach (IciNode node in nodes)
 				{
-					string key = "192.168.0.1";
+					string key = Environment.GetEnvironmentVariable("ICI_NETWORK") ?? "192.168.0.1";
 
 					if (CheckWhetherInSameNetwork(key, "255.255.0.0", node.Address))
 					{

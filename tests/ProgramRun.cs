@@ -7,7 +7,7 @@ using Xunit;
 
 namespace ControllerStartup.Tests
 {
-	/// <summary>The built program, run on a server file for the stand-in, with its log read as it comes.</summary>
+	/// <summary>The built program, run on a server file for the stand-in and the network 127.0.0.1, with its log read as it comes.</summary>
 	sealed class ProgramRun : IDisposable
 	{
 		public readonly string ServerFile = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".ini");
@@ -23,6 +23,7 @@ namespace ControllerStartup.Tests
 			Process.StartInfo.UseShellExecute = false;
 			Process.StartInfo.RedirectStandardOutput = true;
 			Process.StartInfo.EnvironmentVariables["ICI_SERVER"] = ServerFile;
+			Process.StartInfo.EnvironmentVariables["ICI_NETWORK"] = "127.0.0.1";
 			Process.OutputDataReceived += (sender, e) => { lock (_log) _log.AppendLine(e.Data); };
 			Process.Start();
 			Process.BeginOutputReadLine();
