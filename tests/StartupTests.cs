@@ -43,6 +43,30 @@ namespace ControllerStartup.Tests
 		}
 
 		[Fact]
+		public void ExWaitsInPurgingUntilPurged()
+		{
+			using (ProgramRun run = new ProgramRun("[127.0.0.1]\nState=Connecting\nIsPurgeExisting=Yes\nPurged=false\n"))
+			{
+				run.WaitFor("EvaluatingExState -> Purging");
+				Thread.Sleep(1500);
+				Assert.DoesNotContain("Purging -> Purged", run.Log);
+
+				run.Write("[127.0.0.1]\nState=Connecting\nIsPurgeExisting=Yes\nPurged=true\n");
+				run.WaitFor("Purging -> Purged", "Purged -> VerifyConfig");
+			}
+		}
+
+		[Fact]
+		public void NonExGoesStraightToVerifyConfig()
+		{
+			using (ProgramRun run = new ProgramRun("[127.0.0.1]\nState=Connecting\nIsPurgeExisting=No\n"))
+			{
+				run.WaitFor("SetNonExState", "EvaluatingExState -> NonEx", "NonEx -> VerifyConfig");
+				Assert.DoesNotContain("Purg", run.Log);
+			}
+		}
+
+		[Fact]
 		public void NetworkRuleKeepsOnlyAddressesInsideTheMask()
 		{
 			MethodInfo inSameNetwork = typeof(FrmMain).Assembly.GetType("ControllerStartup.StartupVM")
