@@ -170,17 +170,12 @@ namespace ControllerStartup
 								BeginInvoke(new Handler<string>(SetStatus), "Loading configuration...");
 								BeginInvoke(new Handler<string>(SetText), sb.ToString());
 
-								// Inside this block the string is known to be non-empty, so the
-								// length test below always chooses the hourglass image.
-								if (string.IsNullOrEmpty(config_info.curfile_waiting4) == false)
-								{
-									BeginInvoke(new Handler<string>(SetWaiting), config_info.curfile_waiting4);
+								BeginInvoke(new Handler<string>(SetWaiting), config_info.curfile_waiting4);
 
-									if (config_info.curfile_waiting4.Length == 0)
-										BeginInvoke(new Handler<Image>(SetImage), m_ImageList.Images[(int)ImageIndex.MediaPlayGreen]);
-									else
-										BeginInvoke(new Handler<Image>(SetImage), m_ImageList.Images[(int)ImageIndex.Hourglass]);
-								}	
+								if (string.IsNullOrEmpty(config_info.curfile_waiting4))
+									BeginInvoke(new Handler<Image>(SetImage), m_ImageList.Images[(int)ImageIndex.MediaPlayGreen]);
+								else
+									BeginInvoke(new Handler<Image>(SetImage), m_ImageList.Images[(int)ImageIndex.Hourglass]);
 						}
 					}
            
@@ -263,7 +258,7 @@ namespace ControllerStartup
             // 
             this.tbText.Alignment = System.Drawing.StringAlignment.Near;
             this.tbText.BackColor = System.Drawing.Color.WhiteSmoke;
-            this.tbWaiting.BorderFrame = ABB.Robotics.Paint.TPU.Controls.BorderFrame.None;
+            this.tbText.BorderFrame = ABB.Robotics.Paint.TPU.Controls.BorderFrame.None;
             this.tbText.DoubleBuffered = true;
             this.tbText.LineAlignment = System.Drawing.StringAlignment.Near;
             this.tbText.Location = new System.Drawing.Point(10, 80);

@@ -1,5 +1,9 @@
+using System.Drawing;
 using System.Reflection;
 using System.Threading;
+using System.Windows.Forms;
+using ABB.Robotics.Paint.TPU.Controls;
+using ici.ips;
 using Xunit;
 
 namespace ControllerStartup.Tests
@@ -64,6 +68,43 @@ namespace ControllerStartup.Tests
 				run.WaitFor("SetNonExState", "EvaluatingExState -> NonEx", "NonEx -> VerifyConfig");
 				Assert.DoesNotContain("Purg", run.Log);
 			}
+		}
+
+		[Fact]
+		public void ConfigWindowShowsTheProgressAndWhatTheServerWaitsFor()
+		{
+			using (TpuWndConfig window = new TpuWndConfig())
+			{
+				config_info info = new config_info { files_loaded = 12, files_failed = 1, items_total = 340,
+					curfile_filename = "robot.cfg", curfile_linenumber = 57, curfile_itemcount = 18, curfile_waiting4 = "ips_ready" };
+				Update(window, info);
+				Assert.Equal("Loading configuration...", window.Controls["lblStatus"].Text);
+				Assert.Equal("Files loaded: 12, failed: 1\nItems created: 340\nCurrent file: robot.cfg, line 57, items 18", window.Controls["tbText"].Text);
+				Assert.Equal(BorderFrame.None, ((TpuTextBox)window.Controls["tbText"]).BorderFrame);
+				Assert.Equal("ips_ready", window.Controls["tbWaiting"].Text);
+				Assert.False(ShowsGreen(window));
+
+				info.curfile_waiting4 = "";
+				Update(window, info);
+				Assert.Equal("", window.Controls["tbWaiting"].Text);
+				Assert.True(ShowsGreen(window));
+			}
+		}
+
+		static void Update(TpuWndConfig window, config_info info)
+		{
+			window.UpdateConfigInfo(info);
+			for (int i = 0; i < 20; i++)
+			{
+				Application.DoEvents();
+				Thread.Sleep(10);
+			}
+		}
+
+		static bool ShowsGreen(TpuWndConfig window)
+		{
+			Color pixel = ((Bitmap)((TpuPictureBox)window.Controls["pbImage"]).Image).GetPixel(16, 16);
+			return pixel.G > 200 && pixel.R < 100;
 		}
 
 		[Fact]
