@@ -366,8 +366,8 @@ namespace ControllerStartup
 				prosStartInfo.UseShellExecute = false;
                 // These are rooted paths on the current drive. No shell is used, so FileName must
                 // be the exact executable path.
-                prosStartInfo.WorkingDirectory = @"\tps";   
-				prosStartInfo.FileName = @"\tps\ABB.Robotics.Paint.TPU.exe"; 
+                prosStartInfo.WorkingDirectory = @"\tps".Replace('\\', System.IO.Path.DirectorySeparatorChar);   
+				prosStartInfo.FileName = @"\tps\ABB.Robotics.Paint.TPU.exe".Replace('\\', System.IO.Path.DirectorySeparatorChar); 
 
 				Log.Msg(Log.Severity.VERBOSE, "Starting process for TPU.exe");
 				Process tpuProcess = System.Diagnostics.Process.Start(prosStartInfo);

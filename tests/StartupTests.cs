@@ -61,11 +61,15 @@ namespace ControllerStartup.Tests
 		}
 
 		[Fact]
-		public void NonExGoesStraightToVerifyConfig()
+		public void NonExRunsToTheEndStartsThePendantProgramAndExits()
 		{
-			using (ProgramRun run = new ProgramRun("[127.0.0.1]\nState=Connecting\nIsPurgeExisting=No\n"))
+			using (ProgramRun run = new ProgramRun("[127.0.0.1]\nState=Connecting\nIsPurgeExisting=No\nIsConfigLoaded=true\n"))
 			{
-				run.WaitFor("SetNonExState", "EvaluatingExState -> NonEx", "NonEx -> VerifyConfig");
+				Assert.True(run.Process.WaitForExit(30000), run.Log);
+				run.Process.WaitForExit();
+				Assert.Equal(0, run.Process.ExitCode);
+				run.WaitFor("SetNonExState", "EvaluatingExState -> NonEx", "NonEx -> VerifyConfig", "WaitingForConfig -> LoadComplete",
+					"Starting process for TPU.exe", "stand-in started in /tps", "StartingTPU -> DisposeObjects", "DisposeObjects -> CloseForm");
 				Assert.DoesNotContain("Purg", run.Log);
 			}
 		}
