@@ -373,6 +373,7 @@ namespace ControllerStartup
 				Process tpuProcess = System.Diagnostics.Process.Start(prosStartInfo);
 
 				tpuProcess.WaitForExit(1000/*ms*/);
+				tpuProcess.Dispose();
 				
 			}
 			catch (Exception ex)

@@ -62,8 +62,8 @@ namespace ControllerStartup
         }
 
         /// <summary>
-        /// The first access blocks the calling thread, polling once per second until at least one
-        /// server answers Who(). It can hang forever if none ever appears.
+        /// The first access blocks the calling thread, polling once per second until a server in
+        /// the matching network answers Who(). It can hang forever if none ever appears.
         /// </summary>
         IPS Ips
         {
@@ -71,10 +71,9 @@ namespace ControllerStartup
             {
                 if (_ips == null)
                 {
-                        // DiscoveredServerAddresses sets _serverAddress as a side effect. If nodes
-                        // are found but none lies in the matching subnet, _serverAddress stays
-                        // null and IPAddress.Parse throws.
-                        while ((DiscoveredServerAddresses().Length < 1))
+                        // DiscoveredServerAddresses sets _serverAddress as a side effect. It stays
+                        // null while no node lies in the matching subnet, so polling goes on.
+                        while ((DiscoveredServerAddresses().Length < 1) || _serverAddress == null)
                         {
                             Log.Msg(Log.Severity.INFORMATION, "No ici server detected!.");
                             System.Threading.Thread.Sleep(1000);

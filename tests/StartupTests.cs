@@ -20,8 +20,10 @@ namespace ControllerStartup.Tests
 		[Fact]
 		public void ConnectsToTheServerInTheNetworkOnceItsNodeIsConnecting()
 		{
-			using (ProgramRun run = new ProgramRun("[127.0.0.1]\nState=Disconnected\n[127.1.0.1]\nState=Connecting\n"))
+			using (ProgramRun run = new ProgramRun("[127.1.0.1]\nState=Connecting\n"))
 			{
+				run.WaitFor("Discovered IciNode: '127.1.0.1'", "No ici server detected!.");
+				run.Write("[127.0.0.1]\nState=Disconnected\n[127.1.0.1]\nState=Connecting\n");
 				run.WaitFor("Discovered more than one ICI server!.");
 				Thread.Sleep(1500);
 				Assert.DoesNotContain("-> EvaluatingExState", run.Log);
