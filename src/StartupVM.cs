@@ -106,9 +106,9 @@ namespace ControllerStartup
 				}
 				foreach (IciNode node in nodes)
 				{
-					string key = Environment.GetEnvironmentVariable("ICI_NETWORK") ?? "192.168.0.1";
+					string network = Environment.GetEnvironmentVariable("ICI_NETWORK") ?? "192.168.0.1";
 
-					if (CheckWhetherInSameNetwork(key, "255.255.0.0", node.Address))
+					if (CheckWhetherInSameNetwork(network, "255.255.0.0", node.Address))
 					{
 						_serverAddress = node.Address;
 					}
