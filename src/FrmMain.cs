@@ -361,16 +361,16 @@ namespace ControllerStartup
 		{
 			try
 			{
-				System.Diagnostics.ProcessStartInfo prosStartInfo = new ProcessStartInfo();
+				System.Diagnostics.ProcessStartInfo processStartInfo = new ProcessStartInfo();
 
-				prosStartInfo.UseShellExecute = false;
+				processStartInfo.UseShellExecute = false;
                 // These are rooted paths on the current drive. No shell is used, so FileName must
                 // be the exact executable path.
-                prosStartInfo.WorkingDirectory = @"\tps".Replace('\\', System.IO.Path.DirectorySeparatorChar);   
-				prosStartInfo.FileName = @"\tps\ABB.Robotics.Paint.TPU.exe".Replace('\\', System.IO.Path.DirectorySeparatorChar); 
+                processStartInfo.WorkingDirectory = @"\tps".Replace('\\', System.IO.Path.DirectorySeparatorChar);   
+				processStartInfo.FileName = @"\tps\ABB.Robotics.Paint.TPU.exe".Replace('\\', System.IO.Path.DirectorySeparatorChar); 
 
 				Log.Msg(Log.Severity.VERBOSE, "Starting process for TPU.exe");
-				Process tpuProcess = System.Diagnostics.Process.Start(prosStartInfo);
+				Process tpuProcess = System.Diagnostics.Process.Start(processStartInfo);
 
 				tpuProcess.WaitForExit(1000/*ms*/);
 				tpuProcess.Dispose();
