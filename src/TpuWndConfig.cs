@@ -120,11 +120,11 @@ namespace ControllerStartup
 					m_ImageList.ImageSize = new Size(32, 32);
 
 					strFileName = this.ResourceFolder + "Hourglass32.gif";
-					m_ImageList.Images.Add(new Bitmap(@strFileName));
+					m_ImageList.Images.Add(new Bitmap(strFileName));
 
 					// animated gifs for special status
 					strFileName = this.ResourceFolder + "MediaPlayGreen32.gif";
-					m_ImageList.Images.Add(new Bitmap(@strFileName));
+					m_ImageList.Images.Add(new Bitmap(strFileName));
 				}
 			}
 			catch (Exception ex)
